@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Threading;
+using BririDor.Hardware.Windows.Collectors;
 using BririDor.Hardware.Windows.Transfer;
 
 namespace BririDor.Scanner
@@ -33,6 +35,12 @@ namespace BririDor.Scanner
                     string p = e.Args[i + 1];
                     TransferScreenshotPath = p;
                     ScreenshotPath = p;
+                }
+                else if (string.Equals(e.Args[i], "--smart-dump", StringComparison.OrdinalIgnoreCase))
+                {
+                    // The SATA SMART table dump (UTF-8); the process ends before any window opens.
+                    File.WriteAllLines(e.Args[i + 1], StorageInfo.SmartDump());
+                    Environment.Exit(0);
                 }
             }
 
