@@ -12,9 +12,9 @@ namespace BririDor.Hardware.Windows.Collectors
         private static readonly HashSet<int> ExcludedBusTypes = new HashSet<int>
         {
             7,  // BusTypeUsb
-            14, // BusTypeFileBackedVirtual
-            15, // BusTypeStorageSpaces
-            16, // BusTypeNvmeofProtocolAdapter
+            15, // BusTypeFileBackedVirtual
+            16, // BusTypeStorageSpaces
+            20, // BusTypeNvmeofProtocolAdapter
         };
 
         public static List<JObj> Collect(CollectionLog log, bool elevated)
