@@ -15,7 +15,7 @@ namespace BririDor.Hardware.Windows.Collectors
         {
             // No Win32_Battery object means no battery the OS can see, so the whole section is
             // null rather than zeros.
-            var present = Wmi.Query(@"root\cimv2", "Win32_Battery", "BatteryStatus");
+            var present = Wmi.Query(Wmi.CimV2, "Win32_Battery", "BatteryStatus");
             if (present.Count == 0)
                 return null;                             
 

@@ -15,7 +15,7 @@ namespace BririDor.Hardware.Windows.Collectors
         public static List<JObj> Collect()
         {
             var list = new List<JObj>();
-            foreach (var o in Wmi.Query(@"root\cimv2", "Win32_Processor",
+            foreach (var o in Wmi.Query(Wmi.CimV2, "Win32_Processor",
                 "Name", "Manufacturer", "NumberOfCores", "NumberOfLogicalProcessors", "MaxClockSpeed", "SocketDesignation"))
             {
                 // An empty list means WMI returned no processors; fields WMI leaves null stay null

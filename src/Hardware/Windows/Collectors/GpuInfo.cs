@@ -47,7 +47,7 @@ namespace BririDor.Hardware.Windows.Collectors
             catch (Exception e) { adapters = new List<Dxgi.Adapter>(); log.Note("gpu", "DXGI: " + e.GetType().Name + ": " + e.Message); }
 
             var res = new List<JObj>();
-            foreach (var o in Wmi.Query(@"root\cimv2", "Win32_VideoController",
+            foreach (var o in Wmi.Query(Wmi.CimV2, "Win32_VideoController",
                 "Name", "PNPDeviceID", "DriverVersion", "AdapterRAM"))
             {
                 var pnp = Wmi.Str(o, "PNPDeviceID");

@@ -405,7 +405,7 @@ namespace BririDor.Hardware.Windows.Collectors
             // Spindle speed 0 means non-rotating; 4294967295 is treated as unknown, leaving media
             // null.
             if (spindleSpeed == 0) return "ssd";
-            if (spindleSpeed > 0 && spindleSpeed < 4294967295L) return "hdd";
+            if (spindleSpeed > 0 && spindleSpeed < uint.MaxValue) return "hdd";
             return null;
         }
 
