@@ -20,19 +20,19 @@ namespace BririDor.Hardware.Windows.Collectors
                 return null;                             
 
             // Capacities are in mWh; summing covers machines with more than one battery.
-            var designMw = Sum(log, "BatteryStaticData", "DesignedCapacity");
-            var fullMw = Sum(log, "BatteryFullChargedCapacity", "FullChargedCapacity");
+            var designMwh = Sum(log, "BatteryStaticData", "DesignedCapacity");
+            var fullMwh = Sum(log, "BatteryFullChargedCapacity", "FullChargedCapacity");
             var cycles = Max(log, "BatteryCycleCount", "CycleCount");
 
             // Health needs both capacities; for example, 45000 full over 57000 design gives 79.
-            int? health = designMw > 0 && fullMw > 0
-                ? (int)Math.Round(fullMw * 100.0 / designMw) : (int?)null;
+            int? health = designMwh > 0 && fullMwh > 0
+                ? (int)Math.Round(fullMwh * 100.0 / designMwh) : (int?)null;
 
             return new JObj
             {
                 ["count"] = present.Count,
-                ["designWh"] = designMw > 0 ? (object)Math.Round(designMw / 1000.0, 1) : null,
-                ["fullChargeWh"] = fullMw > 0 ? (object)Math.Round(fullMw / 1000.0, 1) : null,
+                ["designWh"] = designMwh > 0 ? (object)Math.Round(designMwh / 1000.0, 1) : null,
+                ["fullChargeWh"] = fullMwh > 0 ? (object)Math.Round(fullMwh / 1000.0, 1) : null,
                 ["healthPct"] = health,
                 ["cycleCount"] = cycles > 0 ? cycles : null,
             };

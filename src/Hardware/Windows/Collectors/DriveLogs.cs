@@ -44,11 +44,11 @@ namespace BririDor.Hardware.Windows.Collectors
                 return null;
 
             // Composite Temperature — в кельвинах, байты 1–2.
-            var deciKelvin = BitConverter.ToUInt16(page, 1);
+            var kelvin = BitConverter.ToUInt16(page, 1);
             return new NvmeHealth
             {
                 CriticalWarning = page[0],
-                TemperatureC = deciKelvin > 273 && deciKelvin < 423 ? deciKelvin - 273 : (int?)null,
+                TemperatureC = kelvin > 273 && kelvin < 423 ? kelvin - 273 : (int?)null,
                 AvailableSparePct = page[3],
                 AvailableSpareThresholdPct = page[4],
                 PercentageUsed = page[5],
