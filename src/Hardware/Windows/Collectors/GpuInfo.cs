@@ -98,14 +98,14 @@ namespace BririDor.Hardware.Windows.Collectors
 
                 if (!vram.HasValue)
                 {
-                    var capped = Wmi.Long(o, "AdapterRAM");
+                    var adapterRam = Wmi.Long(o, "AdapterRAM");
                     // Null compares false, so a missing AdapterRAM is skipped.
-                    if (capped > 0)
+                    if (adapterRam > 0)
                     {
-                        vram = capped;
+                        vram = adapterRam;
                         // AdapterRAM is 32-bit and tops out near 4 GB, so values at that ceiling
                         // are marked capped.
-                        src = capped >= 0xFFF00000L ? "wmi_adapterram_capped" : "wmi_adapterram";
+                        src = adapterRam >= 0xFFF00000L ? "wmi_adapterram_capped" : "wmi_adapterram";
                     }
                 }
 

@@ -40,7 +40,7 @@ namespace BririDor.Hardware.Windows.Collectors
             var smartTable = SataSmart.Read(log);
             // Counts SATA disks over all buses, excluded ones included, and passes it to
             // SataSmart.Match; the count is taken before the exclusion filter runs.
-            int physicalDriveCount = disks.Count(d => BusName(Wmi.Int(d, "BusType")) == "sata");
+            int sataDriveCount = disks.Count(d => BusName(Wmi.Int(d, "BusType")) == "sata");
 
             var drives = new List<JObj>();
             foreach (var disk in disks)
@@ -60,7 +60,7 @@ namespace BririDor.Hardware.Windows.Collectors
                 if (devId != null) counterByDevice.TryGetValue(devId, out counter);
 
                 SataSmart.Entry smart = busName == "sata"
-                    ? SataSmart.Match(smartTable, model, physicalDriveCount)
+                    ? SataSmart.Match(smartTable, model, sataDriveCount)
                     : null;
 
                 var drive = new DriveData
