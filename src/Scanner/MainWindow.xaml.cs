@@ -137,10 +137,10 @@ namespace BririDor.Scanner
         private void Phone_Click(object sender, RoutedEventArgs e)
         {
             if (_json == null) return;
-            var windows = new TransferWindow(_json, _api, _transferSession, null) { Owner = this };
-            windows.ShowDialog();
+            var transfer = new TransferWindow(_json, _api, _transferSession, null) { Owner = this };
+            transfer.ShowDialog();
             // The session is kept for reuse, the same as after an upgrade transfer.
-            _transferSession = windows.Session;
+            _transferSession = transfer.Session;
         }
 
         private void ShowPanel(FrameworkElement panel)
