@@ -72,8 +72,7 @@ namespace BririDor.Hardware.Windows.Collectors
                 var reg = RegistryVram(pnp, log, out bool isQword);
                 // Only the 64-bit registry value outranks DXGI; a 32-bit MemorySize is used after
                 // DXGI.
-                bool fromQword = reg.HasValue && isQword;
-                if (fromQword)
+                if (reg.HasValue && isQword)
                 {
                     vram = reg;
                     src = "registry";

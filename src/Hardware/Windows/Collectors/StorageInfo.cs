@@ -117,12 +117,12 @@ namespace BririDor.Hardware.Windows.Collectors
             // Source priority is NVMe log, ATA device statistics, reliability counter, then the
             // SMART table; the first non-null wins.
             long? powerOnHours = nvme != null
-                ? (long?)nvme.PowerOnHours
+                ? nvme.PowerOnHours
                 : ata?.PowerOnHours ?? Wmi.Long(c, "PowerOnHours") ?? s?.PowerOnHours;
             // For SATA SSDs the written amount comes from SsdWear, combining ATA sectors written
             // with the vendor host-writes attribute; other drives use the ATA statistic.
             long? dataWrittenGB = nvme != null
-                ? (long?)nvme.DataWrittenGB
+                ? nvme.DataWrittenGB
                 : media == "ssd" ? SsdWear.WrittenGB(ata?.SectorsWritten, SsdWear.HostWritesBytes(model, s)) : ata?.DataWrittenGB;
 
             // A kopás jelöltjei elsőbbségi sorrendben.
@@ -195,7 +195,7 @@ namespace BririDor.Hardware.Windows.Collectors
                 { "wearSource", media == "ssd" ? wearSource : null },
                 { "wearUnverified", media == "ssd" && wearUnverified ? true : (object)null },
                 { "dataWrittenGB", dataWrittenGB },
-                { "powerCycles", nvme != null ? (long?)nvme.PowerCycles : ata?.PowerCycles },
+                { "powerCycles", nvme != null ? nvme.PowerCycles : ata?.PowerCycles },
                 { "unsafeShutdowns", nvme != null ? (long?)nvme.UnsafeShutdowns : (object)null },
                 { "availableSparePct", nvme != null ? (int?)nvme.AvailableSparePct : (object)null },
                 { "temperatureC", temperature },
